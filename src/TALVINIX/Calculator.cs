@@ -262,11 +262,11 @@ namespace TALVINIX
 					k = instr2(s, '^', '^', i);
 					// Splitting at the first ^^ makes power right-associative: 2^^3^^2 = 2^9 =
 					// 512.
-					if (k >= 0) return Math.Pow(calcola2(B.Mid(s, 1, k)), calcola2(B.Mid(s, k + 2)));
+					if (k >= 0) return Math.Pow(calcola2(B.Mid(s, 1, k)), calcola2(B.Mid(s, k + 3)));
 					k = instr2(s, '^', '&', i);
-					if (k >= 0) return (((int)calcola2(B.Mid(s, 1, k))) & ((int)calcola2(B.Mid(s, k + 2))));
+					if (k >= 0) return (((int)calcola2(B.Mid(s, 1, k))) & ((int)calcola2(B.Mid(s, k + 3))));
 					k = instr2(s, '^', '|', i);
-					if (k >= 0) return (((int)calcola2(B.Mid(s, 1, k))) | ((int)calcola2(B.Mid(s, k + 2))));
+					if (k >= 0) return (((int)calcola2(B.Mid(s, 1, k))) | ((int)calcola2(B.Mid(s, k + 3))));
 					k = instr(s, '&', i);
 					// '&' and '|' are split before any comparison, so comparisons bind tighter
 					// than logic.
@@ -276,23 +276,23 @@ namespace TALVINIX
 					k = instr2(s, '=', '=', i);
 					// ==, !!, >> and << compare the operand text case-insensitively, not
 					// numerically.
-					if (k >= 0) return (String.Compare(B.Mid(s, 1, k), B.Mid(s, k + 1), true) == 0 ? -1 : 0);
+					if (k >= 0) return (String.Compare(B.Mid(s, 1, k), B.Mid(s, k + 3), true) == 0 ? -1 : 0);
 					k = instr2(s, '!', '!', i);
-					if (k >= 0) return (String.Compare(B.Mid(s, 1, k), B.Mid(s, k + 1), true) == 0 ? 0 : -1);
+					if (k >= 0) return (String.Compare(B.Mid(s, 1, k), B.Mid(s, k + 3), true) == 0 ? 0 : -1);
 					k = instr2(s, '>', '>', i);
-					if (k >= 0) return (String.Compare(B.Mid(s, 1, k), B.Mid(s, k + 1), true) > 0 ? -1 : 0);
+					if (k >= 0) return (String.Compare(B.Mid(s, 1, k), B.Mid(s, k + 3), true) > 0 ? -1 : 0);
 					k = instr2(s, '<', '<', i);
-					if (k >= 0) return (String.Compare(B.Mid(s, 1, k), B.Mid(s, k + 1), true) < 0 ? -1 : 0);
+					if (k >= 0) return (String.Compare(B.Mid(s, 1, k), B.Mid(s, k + 3), true) < 0 ? -1 : 0);
 					k = instr2(s, '>', '=', i);
-					if (k >= 0) return (calcola2(B.Mid(s, 1, k)) >= calcola2(B.Mid(s, k + 2)) ? -1 : 0);
+					if (k >= 0) return (calcola2(B.Mid(s, 1, k)) >= calcola2(B.Mid(s, k + 3)) ? -1 : 0);
 					k = instr2(s, '<', '=', i);
-					if (k >= 0) return (calcola2(B.Mid(s, 1, k)) <= calcola2(B.Mid(s, k + 2)) ? -1 : 0);
+					if (k >= 0) return (calcola2(B.Mid(s, 1, k)) <= calcola2(B.Mid(s, k + 3)) ? -1 : 0);
 					k = instr2(s, '!', '=', i);
-					if (k >= 0) return (calcola2(B.Mid(s, 1, k)) != calcola2(B.Mid(s, k + 2)) ? -1 : 0);
+					if (k >= 0) return (calcola2(B.Mid(s, 1, k)) != calcola2(B.Mid(s, k + 3)) ? -1 : 0);
 					k = instr(s, '!', i);          /* any other !*/
 					if (k >= 0) return (calcola2(B.Mid(s, 1, k)) != calcola2(B.Mid(s, k + 2)) ? -1 : 0);
 					k = instr2(s, '<', '>', i);
-					if (k >= 0) return (calcola2(B.Mid(s, 1, k)) != calcola2(B.Mid(s, k + 2)) ? -1 : 0);
+					if (k >= 0) return (calcola2(B.Mid(s, 1, k)) != calcola2(B.Mid(s, k + 3)) ? -1 : 0);
 					k = instr(s, '=', i);
 					if (k >= 0) return (calcola2(B.Mid(s, 1, k)) == calcola2(B.Mid(s, k + 2)) ? -1 : 0);
 					k = instr(s, '>', i);
@@ -333,7 +333,7 @@ namespace TALVINIX
 				{
 					result = 0;
 				}
-				if (i > 3)
+				if (i >= 3)
 				{
 					string a = B.Mid(s, i - 2, 3).ToUpper();
 
