@@ -1,3 +1,4 @@
+using TALVINIX;
 using System.Linq;
 using System.Security.Permissions;
 using System;
