@@ -47,6 +47,7 @@ public class CalculatorTests
 		Assert.Equal(1, Calculator.calcola("NOT(0)"));
 		Assert.Equal(13, Calculator.calcola("2*((1+2)+(4))-1"));
 		Assert.Equal(15, Calculator.calcola("1+(2*(3+4"));
+		Assert.Equal(1, Calculator.calcola("(1/100000000000000000)*100000000000000000"), 9);
 	}
 
 	[Fact]
