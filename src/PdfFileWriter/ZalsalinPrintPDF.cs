@@ -100,8 +100,8 @@ namespace PdfFileWriter
         }
 
         /// <summary>
-        /// Draws the box from line start, its top at y; maxheight 0 is no limit. Returns the first
-        /// line that did not fit, 0 when all were drawn.
+        /// Draws the box from line start, y being its top plus the font's (negative) descent;
+        /// maxheight 0 is no limit. Returns the first line that did not fit, 0 when all were drawn.
         /// </summary>
         public int DrawTextBox_NoTran(PdfTextBox box, double x, double y, double maxheight, int start = 0)
         {

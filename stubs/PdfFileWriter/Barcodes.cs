@@ -55,7 +55,11 @@ namespace PdfFileWriter
 
     public class BarcodeInterleaved2of5 : BarcodeModules
     {
-        public BarcodeInterleaved2of5(string Text, bool AddChecksum) : base(AddChecksum ? Text + CheckDigit(Text) : Text, new ITFWriter().encode(AddChecksum ? Text + CheckDigit(Text) : Text))
+        public BarcodeInterleaved2of5(string Text, bool AddChecksum) : this(AddChecksum ? Text + CheckDigit(Text) : Text)
+        {
+        }
+
+        private BarcodeInterleaved2of5(string Text) : base(Text, new ITFWriter().encode(Text))
         {
         }
 

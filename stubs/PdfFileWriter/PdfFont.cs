@@ -1,5 +1,6 @@
 // Stand-in for the outside PdfFileWriter library: a font whose measures are in millimetres,
 // taken from PDFsharp's font metrics.
+using System.Collections.Generic;
 using PdfSharp.Drawing;
 
 namespace PdfFileWriter
@@ -9,6 +10,7 @@ namespace PdfFileWriter
         private static readonly XGraphics measure = XGraphics.CreateMeasureContext(new XSize(1000, 1000), XGraphicsUnit.Point, XPageDirection.Downwards, null);
         private readonly string family;
         private readonly bool bold;
+        private readonly Dictionary<double, XFont> sizes = new Dictionary<double, XFont>();
 
         public PdfFont(string FontFamily, bool Bold)
         {
@@ -18,7 +20,11 @@ namespace PdfFileWriter
 
         internal XFont XFont(double FontSize)
         {
-            return new XFont(family, FontSize, bold ? XFontStyleEx.Bold : XFontStyleEx.Regular);
+            if (!sizes.TryGetValue(FontSize, out XFont f))
+            {
+                sizes[FontSize] = f = new XFont(family, FontSize, bold ? XFontStyleEx.Bold : XFontStyleEx.Regular);
+            }
+            return f;
         }
 
         public double TextWidth(double FontSize, string Text)
