@@ -13,6 +13,9 @@ public class CalculatorTests
 		Assert.Equal(3, Calculator.calcola("1,5+1.5"));
 		Assert.Equal(0, Calculator.calcola("7/0"));
 		Assert.Equal(0, Calculator.calcola(""));
+		Assert.Equal(-6, Calculator.calcola("2 * -3"));
+		Assert.Equal(7, Calculator.calcola("5-(-2)"));
+		Assert.Equal(200, Calculator.calcola("1E+5*2E-3"));
 	}
 
 	[Fact]

@@ -193,6 +193,14 @@ public class PrintTableTests : IDisposable
         Assert.True(pt.x1 > 100);
         pt.PrintTotals();
         Assert.InRange(pp.curposy, 20, 30);
+
+        PrintTable tall = Table(60);
+        tall.extraparam = "X";
+        tall.AddColumn("Code", "1B.39.30", "X");
+        while (tall.PrintRow(0, false))
+        {
+        }
+        Assert.True(tall.PrintRow(0));
         Assert.Equal(1, Pages());
     }
 

@@ -245,7 +245,7 @@ namespace PdfFileWriter
         {
             // The border values cleared here are then set again below. Only the final assignments
             // count.
-            this.x1 = this.y1;
+            this.x1 = this.y1 = 0;
             this.x2 = this.y2 = this.y1n = this.cury = this.mBorderCellx = this.mBorderCelly = this.x1a = this.y1a = 0;
             mStyle = "BB";
             mBorderCellx = 1;
@@ -455,7 +455,7 @@ namespace PdfFileWriter
                     }
                     cury = y1b;
                     PrintHeader();
-                    return y2;
+                    return cury - y2;
                 }
 
                 DrawEndPage(true);
@@ -482,9 +482,7 @@ namespace PdfFileWriter
             y1a = y1n;
             y1b = y1n;
             PrintHeader();
-            // Returns the height available for rows below the header on the new page. The
-            // side-column branch returns y2 instead, and the caller uses that value as the maximum
-            // height.
+            // Returns the height available for rows below the header on the new page.
             return cury - y2;
         }
 

@@ -70,7 +70,7 @@ namespace TALVINIX
 			ctx.z3 = ((ctx.z3 & 4294967280) << 7) ^ b;
 
 			b = ((ctx.z4 << 3) ^ ctx.z4) >> 12;
-			ctx.z4 = ((ctx.z4 & 4294767168) << 13) ^ b;
+			ctx.z4 = ((ctx.z4 & 4294967168) << 13) ^ b;
 
 			return (ctx.z1 ^ ctx.z2 ^ ctx.z3 ^ ctx.z4);
 		}
@@ -164,17 +164,22 @@ namespace TALVINIX
 			return r;
 		}
 		/// <summary>
-		/// Searches backwards for the last '-', skipping one that follows 'E'. Splitting at the
+		/// Searches backwards for the last '-', skipping a sign, one whose previous non-space
+		/// character is an exponent 'E' or another operator, as instrplus does. Splitting at the
 		/// last '-' keeps subtraction left to right: 5-3-1 gives (5-3)-1 = 1.
 		/// </summary>
 		private static int instrminus(string s, int start)
 		{
-			int r;
+			int r, i;
+			char c;
 			while (true)
 			{
 				r = instrrev(s, '-', start);
 				if (r <= 0) break;
-				if (s[r - 1] != 'E') break;
+				i = r - 1;
+				while (i > 0 && s[i] == ' ') i--;
+				c = s[i];
+				if (c != 'E' && c != '*' && c != '/' && c != '@' && c != '+' && c != '-') break;
 				start = r - 1;
 			}
 			return r;
@@ -189,7 +194,8 @@ namespace TALVINIX
 					char c = (s[i]);
 					if (char.IsDigit(c)) b.Append(c);
 					else if (c == ',' || c == '.') b.Append('.');
-					else if (c == '-') b.Append(c);
+					else if (c == '-' || c == '+') b.Append(c);
+					else if (c == 'E' && i + 1 < s.Length && "0123456789+-".IndexOf(s[i + 1]) >= 0) b.Append(c);
 					else if (c == ' ') continue;
 					else break;
 				}
