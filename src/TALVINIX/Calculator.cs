@@ -23,17 +23,10 @@ namespace TALVINIX
 			public Int32 HighPart;
 		}
 
-
-
-
 		[DllImport("Kernel32.dll")]
 		private static extern bool QueryPerformanceCounter(out LARGE_INTEGER lpPerformanceCount);
 
-
-
 		private static UInt64 z1_start = 43435, z2_start = 12332, z3_start = 14676057, z4_start = 54354333;
-
-
 
 		static NumberFormatInfo provider = new NumberFormatInfo();
 		static Calculator()
@@ -41,16 +34,12 @@ namespace TALVINIX
 			provider.NumberDecimalSeparator = ".";
 			provider.NumberGroupSeparator = ",";
 
-
 			LARGE_INTEGER li;
 			QueryPerformanceCounter(out li);
 			// Only z1 and z3 are seeded from the performance counter; z2 and z4 keep their fixed
 			// start values.
 			z1_start = li.LowPart + 50;
 			z3_start = (UInt64)(li.HighPart + 500);
-
-
-
 		}
 		/// <summary>
 		/// Advances the four state words held in ctx and returns their XOR. The state changes in
@@ -75,10 +64,6 @@ namespace TALVINIX
 			return (ctx.z1 ^ ctx.z2 ^ ctx.z3 ^ ctx.z4);
 		}
 
-
-
-
-
 		/// <summary>
 		/// Returns a value in the inclusive range a..b, or a itself when b is not above a. Example:
 		/// a = 0, b = 6 takes random % 7, giving 0 to 6.
@@ -88,7 +73,6 @@ namespace TALVINIX
 			if (a >= b) return a;
 			return (a + random(ctx) % ((b - a) + 1));
 		}
-
 
 		private static double rnd(double x)
 		{
@@ -191,7 +175,7 @@ namespace TALVINIX
 				StringBuilder b = new StringBuilder();
 				for (int i = 0; i < s.Length; i++)
 				{
-					char c = (s[i]);
+					char c = s[i];
 					if (char.IsDigit(c)) b.Append(c);
 					else if (c == ',' || c == '.') b.Append('.');
 					else if (c == '-' || c == '+') b.Append(c);
@@ -249,8 +233,6 @@ namespace TALVINIX
 			}
 			return calcola4(s);
 		}
-
-
 
 		/// <summary>
 		/// This level runs before calcola3. Results are -1 for true and 0 for false. Two-character
@@ -341,9 +323,9 @@ namespace TALVINIX
 				}
 				if (i >= 3)
 				{
-					string a = B.Mid(s, i - 2, 3).ToUpper();
+					string funzione = B.Mid(s, i - 2, 3).ToUpper();
 
-					switch (a)
+					switch (funzione)
 					{
 						case "ABS":
 							s = B.Left(s, i - 3) + (B.ToStringP(Math.Abs(result))) + B.Mid(s, k + 2);
@@ -386,8 +368,7 @@ namespace TALVINIX
 							break;
 						case "RND":
 							// RND(n) gives an integer from 0 to n inclusive.
-							UInt64 ui64 = GetRandomLong(0, (UInt64)result, ctx);
-							s = B.Left(s, i - 3) + (ui64) + B.Mid(s, k + 2);
+							s = B.Left(s, i - 3) + GetRandomLong(0, (UInt64)result, ctx) + B.Mid(s, k + 2);
 							break;
 						case "SQR":
 							// The absolute value is taken first, so SQR(-9) gives 3.
@@ -418,7 +399,6 @@ namespace TALVINIX
 			return (calcola2(s));
 		}
 
-
 		/// <summary>
 		/// Replaces ID[a;b;c] with 1 when the letters, digits and dots before '[' equal an item,
 		/// and with 0 otherwise. The match ignores case. Items are not trimmed. An unclosed '['
@@ -428,7 +408,6 @@ namespace TALVINIX
 		{
 			while (true)
 			{
-				int sl = s.Length;
 				int i = instr(s, '[', 0);
 				if (i < 0) break;
 				int k = instr(s, ']', i);
@@ -442,12 +421,12 @@ namespace TALVINIX
 					id = char.ToUpper(c) + id;
 					i = j;
 				}
-				bool l1 = false; ;
+				bool found = false;
 				for (int j = 0; j < ss.Length; j++)
 				{
-					if (ss[j] == id) { l1 = true; break; };
+					if (ss[j] == id) { found = true; break; }
 				}
-				s = B.Left(s, i) + (l1 ? "1" : "0") + B.Mid(s, k + 2);
+				s = B.Left(s, i) + (found ? "1" : "0") + B.Mid(s, k + 2);
 			}
 			return (calcola1(s, ctx));
 		}
