@@ -1,6 +1,5 @@
 using TALVINIX;
 using System.Linq;
-using System.Security.Permissions;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -53,10 +52,10 @@ namespace PdfFileWriter
         {
             // The sub-table just added is the target level, so AddSubTable has to be called first.
             // Level 0 is the main row and cannot be replaced here.
-            int life = sql.Count - 1;
-            if (life > 0 && cl >= 0 && cl < cols)
+            int livello = sql.Count - 1;
+            if (livello > 0 && cl >= 0 && cl < cols)
             {
-                col(cl).AddData(Type, Data, life);
+                col(cl).AddData(Type, Data, livello);
             }
 
             return this;
@@ -64,12 +63,12 @@ namespace PdfFileWriter
 
         public PrintTable AddColumn(string Des, string Type, string Data)
         {
-            Column cc = new Column(Des, Type, Data);
+            Column column = new Column(Des, Type, Data);
             // The Column constructor clamps w0 to at least 1, so this test always passes and every
             // column is added.
-            if (cc.w0 > 0)
+            if (column.w0 > 0)
             {
-                this.cc.Add(cc);
+                cc.Add(column);
                 ComputeCol();
             }
             return this;
@@ -94,7 +93,7 @@ namespace PdfFileWriter
 
             foreach (Column k in cc)
             {
-                k.w = k.w0 * tot - mBorderCellx * 2; ;
+                k.w = k.w0 * tot - mBorderCellx * 2;
             }
         }
 
@@ -229,8 +228,7 @@ namespace PdfFileWriter
             {
                 // The "/S" value is added to the vertical cell border after scaling by 0.0176. The
                 // result is never allowed below 0.
-                double p = a3.Mid(2).Calcola() * 0.0176;
-                mBorderCelly += p;
+                mBorderCelly += a3.Mid(2).Calcola() * 0.0176;
                 if (mBorderCelly < 0)
                 {
                     mBorderCelly = 0;
@@ -394,11 +392,9 @@ namespace PdfFileWriter
                         break;
                 }
 
-
-                double ff = k.BoxHeight;
                 // Each header box is aligned to the common height hh and moved down by the bold
                 // font's descent.
-                double ypos = cury + (ff - hh) + fx.Descent(fnt);
+                double ypos = cury + (k.BoxHeight - hh) + fx.Descent(fnt);
 
                 pp.DrawTextBox_NoTran(k, xpos, ypos, hh);
                 xpos += k.BoxWidth + mBorderCellx * 2;
@@ -420,13 +416,13 @@ namespace PdfFileWriter
                 // Un solo foglio. 
                 // es X100, XC, X100X600
                 double c_width = x2 - x1;
-                double c_idx = pp.CX(extraparam.Mid(idx + 2).Calcola());
-                if (c_idx == 0)
+                double c_limit = pp.CX(extraparam.Mid(idx + 2).Calcola());
+                if (c_limit == 0)
                 {
-                    c_idx = pp.WX - x1a - pp.Margin;
+                    c_limit = pp.WX - x1a - pp.Margin;
                 }
                 // Calcolo quaste ne ho disponibli             
-                int tcol = (int)(c_idx / c_width);
+                int tcol = (int)(c_limit / c_width);
                 if (tcol < 1)
                 {
                     tcol = 1;
@@ -434,13 +430,13 @@ namespace PdfFileWriter
                 double giu = 0;
                 if (tcol > 1)
                 {
-                    giu = (c_idx - tcol * c_width) / (tcol - 1);
+                    giu = (c_limit - tcol * c_width) / (tcol - 1);
                 }
                 double idel = c_width + giu; // nuove posizioni
                 // Move to the next side column while it still ends within the limit, allowing a
                 // 1-unit tolerance for rounding. Otherwise mark the table as continued and wrap to
                 // x1a on a new page.
-                if ((x1 + idel + c_width <= c_idx + pp.Margin + 1))
+                if (x1 + idel + c_width <= c_limit + pp.Margin + 1)
                 {
                     DrawEndPage(false);
                     // Si va avanti
@@ -504,7 +500,7 @@ namespace PdfFileWriter
             }
         }
 
-        private void DrawBack(int idCol, double w0, double y, double w, double h, int livello, bool firsColumn, bool LastColumn)
+        private void DrawBack(int idCol, double w0, double y, double w, double h, int livello, bool firstColumn, bool LastColumn)
         {
             if (pp == null)
             {
@@ -668,7 +664,6 @@ namespace PdfFileWriter
                 return;
             }
 
-
             // closerow only matters when a merge column is set. It pads the block until the merged
             // cell's height is reached, then draws the line that closes it.
             if (columnmerge < 0)
@@ -748,14 +743,12 @@ namespace PdfFileWriter
             double maxheight = cury - y2;
             int jj = 0;
             double maxheightImage2 = 0;
-            System.Text.StringBuilder add3 = new System.Text.StringBuilder();
-
-
+            System.Text.StringBuilder valori = new System.Text.StringBuilder();
 
             foreach (Column c1 in cc)
             {
                 xwidth[jj] = c1.w; // Dimensione colonna
-                add3.Clear();
+                valori.Clear();
                 xheight[jj] = 0;
                 xheight2[jj] = 0;
                 print[jj] = null;
@@ -810,11 +803,11 @@ namespace PdfFileWriter
 
                             // Character 127 separates the several values of one cell, so the text
                             // box can break between them.
-                            add3.AppendSep(ss, Convert.ToChar(127));
+                            valori.AppendSep(ss, Convert.ToChar(127));
                         }
                     }
 
-                    string valore = add3.ToString();
+                    string valore = valori.ToString();
                     if (ydata.Type[0] == 'S')
                     {
                         PdfTextBox tt = pp.GetTextBox(xwidth[jj], ydata.Align, fnt.ToStringP(), valore, 0);
@@ -886,12 +879,11 @@ namespace PdfFileWriter
                             barcodeheight = 10; // Default 10 mm
                         }
                         barcodeheight = pp.CY(barcodeheight);
-                        
-                        
-                        string includetext = TALVINIX.B.Ex(ydata.Type, '.', 2, false, false);
+
+                        string barcodetype = TALVINIX.B.Ex(ydata.Type, '.', 2, false, false);
                         // QR codes are square. The outer height equals the column width, and the
                         // drawn size equals the width minus twice the padding.
-                        if (includetext == "QR")
+                        if (barcodetype == "QR")
                         {
                             PdfQRCode c2 = new PdfQRCode(pp.Document, valore, ErrorCorrection.H, 4);
                             print[jj] = c2;
@@ -903,7 +895,7 @@ namespace PdfFileWriter
                             Barcode barcode = null;
                             try
                             {
-                                switch (includetext)
+                                switch (barcodetype)
                                 {
                                     case "25":
                                     case "25V":
@@ -965,7 +957,6 @@ namespace PdfFileWriter
                 jj++;
             }
 
-
             // The page-break test looks at the tallest image/barcode/text content without borders
             // (xheight2) and at the merged column's height. It does not use the full row height,
             // so a row whose padding alone overflows still stays on this page and is clipped
@@ -987,7 +978,6 @@ namespace PdfFileWriter
                     return false;
                 }
             }
-
 
             // Altezza riga
             xheightrow += mBorderCelly * 2;
@@ -1323,7 +1313,6 @@ namespace PdfFileWriter
                 pp.curposy = pp.LastTabley2;
                 cury = pp.LastTabley2 = 0;
             }
-
 
             // "/A" asks for a minimum free space after the table. If less remains, a new page
             // starts at the table's top position.
