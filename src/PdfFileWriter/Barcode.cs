@@ -28,7 +28,7 @@ namespace PdfFileWriter
 	//======================================================================================
 
 	public class Barcode
-	{ 
+	{
 		internal int[] _CodeArray;
 		/// <summary>
 		/// A copy is returned, so callers cannot change the stored codes.
@@ -63,7 +63,7 @@ namespace PdfFileWriter
 				// and width 120.
 				originX = 0.5 * (textWidth - barWidth);
 				barWidth = textWidth;
-			};
+			}
 
 			// The bars are raised by one line of text, and the height grows by the same amount.
 			double lineSpacing = TextFont.LineSpacing(FontSize);
